@@ -791,6 +791,17 @@ namespace MelreDor {
 
 		public void ShowParentalLock(Action successAction, Action canceledOrFailedAction)
 		{
+			Controller.successAction = successAction;
+			Controller.canceledOrFailedAction = canceledOrFailedAction;
+			var lockInitializer = Resources.Load<GameObject>("AndroidGestures/AK Finger Gestures Initializer");
+			var lockInitializerInstance = Instantiate(lockInitializer) as GameObject;
+			ParentalLock.Show((bool success) => {
+				DestroyImmediate(lockInitializerInstance);
+				var action = success ? Controller.successAction : Controller.canceledOrFailedAction;
+				if (action != null) {
+					action.Invoke();
+				}
+			});
 		}
 		#endregion // Private Methods
 	}

@@ -70,7 +70,7 @@ namespace MelreDor
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static string GetStackInfo() {
 			var st = new StackTrace();
-			var sf = st.GetFrame(1);
+			var sf = st.GetFrame(2);
 			var declaringType = sf.GetMethod().DeclaringType;
 			return string.Format("{0}.{1} -> {2}", declaringType.Namespace, declaringType.Name, sf.GetMethod().Name);
 		}

@@ -1,0 +1,10 @@
+namespace MelreDor {
+	public enum ControllerState {
+		Uninitialized,
+		Starting,
+		Started,
+		Visible,
+		SansPromoVisible,
+		Hidden
+	}
+}

@@ -1,0 +1,4 @@
+namespace MelreDor {
+	public class Settings : Tile {
+	}
+}
